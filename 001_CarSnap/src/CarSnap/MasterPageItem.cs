@@ -1,0 +1,15 @@
+using System;
+
+using Xamarin.Forms;
+
+namespace CarSnap
+{
+    public class MasterPageItem
+    {
+        public string Title { get; set; }
+
+        public string IconSource { get; set; }
+
+        public Type TargetType { get; set; }
+    }
+}

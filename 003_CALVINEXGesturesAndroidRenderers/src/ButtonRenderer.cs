@@ -1,0 +1,38 @@
+using CALVINEX.Gestures.Android.Renderers;
+using System.ComponentModel;
+using Xamarin.Forms.Platform.Android;
+using AButton = Android.Widget.Button;
+using FButton = Xamarin.Forms.Button;
+
+namespace CALVINEX.Gestures.Android.Renderers
+{
+    public class ButtonRenderer : Xamarin.Forms.Platform.Android.ButtonRenderer
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<FButton> e)
+        {
+            base.OnElementChanged(e);
+            AndroidGestureHandler.OnElementChanged((IGestureAwareControl)e.OldElement, (IGestureAwareControl)e.NewElement, this);
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            AndroidGestureHandler.OnElementPropertyChanged(sender, e, this);
+        }
+
+        public override bool DispatchTouchEvent(global::Android.Views.MotionEvent e)
+        {
+            AndroidGestureHandler.HandleMotionEvent((IGestureAwareControl)Element, e);
+            return base.DispatchTouchEvent(e);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                AndroidGestureHandler.RemoveInstance((IGestureAwareControl)Element);
+            }
+            base.Dispose(disposing);
+        }
+    }
+}

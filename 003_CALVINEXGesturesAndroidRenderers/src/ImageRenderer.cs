@@ -1,0 +1,38 @@
+using System.ComponentModel;
+using Android.Views;
+using CALVINEX.Gestures.Android.Renderers;
+using Xamarin.Forms.Platform.Android;
+using FImage = Xamarin.Forms.Image;
+
+namespace CALVINEX.Gestures.Android.Renderers
+{
+    public class ImageRenderer : Xamarin.Forms.Platform.Android.ImageRenderer
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<FImage> e)
+        {
+            base.OnElementChanged(e);
+            AndroidGestureHandler.OnElementChanged((IGestureAwareControl)e.OldElement, (IGestureAwareControl)e.NewElement, this);
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            AndroidGestureHandler.OnElementPropertyChanged(sender, e, this);
+        }
+
+        public override bool DispatchTouchEvent(global::Android.Views.MotionEvent e)
+        {
+            AndroidGestureHandler.HandleMotionEvent((IGestureAwareControl)Element, e);
+            return base.DispatchTouchEvent(e);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                AndroidGestureHandler.RemoveInstance((IGestureAwareControl)Element);
+            }
+            base.Dispose(disposing);
+        }
+    }
+}
