@@ -41,6 +41,7 @@ namespace CarSnap
         {            
             // Handle when your app starts
             HandleReceivedMessages();
+            StartBackgrounging();
         }
 
         void HandleReceivedMessages()
@@ -80,7 +81,7 @@ namespace CarSnap
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Debug.WriteLine("TickedMessage = " + message.Text);
+                    Debug.WriteLine("TickedMessage = " + message.Message);
                 });
             });
         }

@@ -2,12 +2,15 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using RoundedBoxView.Forms.Plugin.Abstractions;
 using Plugin.Compass.Abstractions;
 using Xamarin.Forms.Maps;
 using MyGeolocation;
+using Position = Xamarin.Forms.Maps.Position;
 namespace CarSnap
 {
+    // Inside the namespace, so the type RoundedBoxView is found before the namespace of that name.
+    using RoundedBoxView.Forms.Plugin.Abstractions;
+
     public class CompassView:IGetLocationCallback
     {
         private Image compassBg;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Net;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -578,6 +579,40 @@ namespace CarSnap
             {
                 DisplayAlert("No Location", "No attached location", "OK");
                 return;
+            }
+        }
+
+        public class CustomTabButton
+        {
+            public CustomTabButton()
+            {
+
+            }
+
+            public CustomTabButtonState state { get; set; }
+            public CustomTabButtonType type { get; set; }
+            public Label label { get; set; }
+            public Button button { get; set; }
+            public IconView icon { set; get; }
+
+            public void setStatus(CustomTabButtonState state)
+            {
+                this.state = state;
+                switch (state)
+                {
+                    case CustomTabButtonState.Active:
+                        icon.Foreground = Color.FromHex("#EC407A");
+                        label.TextColor = Color.Default;
+                        break;
+                    case CustomTabButtonState.Inactive:
+                        icon.Foreground = Color.FromHex("#7e8891");
+                        label.TextColor = Color.Default;
+                        break;
+                    case CustomTabButtonState.Disable:
+                        icon.Foreground = Color.FromHex("#e4eaf0");
+                        label.TextColor = Color.FromHex("#e4eaf0");
+                        break;
+                }
             }
         }
     }

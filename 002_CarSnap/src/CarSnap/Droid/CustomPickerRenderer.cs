@@ -5,7 +5,7 @@ using Xamarin.Forms.Platform.Android;
 
 using CarSnap.Droid;
 
-
+[assembly: ExportRenderer(typeof(Picker), typeof(CustomPickerRenderer))]
 namespace CarSnap.Droid
 {
     public class CustomPickerRenderer : ViewRenderer<Picker, Spinner>

@@ -8,6 +8,7 @@ using Android.Graphics;
 using CarSnap;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(IServices.Droid.SaveAndLoad_Droid))]
 namespace IServices.Droid
 {
     public class SaveAndLoad_Droid :  ISaveAndLoad
