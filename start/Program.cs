@@ -31,7 +31,7 @@ namespace CarSnap.Start
             var words = line.Split(' ', 2);
             var rest = words.Length > 1 ? words[1] : string.Empty;
             var args = rest.Split(' ');
-            var wait = words[0] == "wait" ? int.Parse(rest) : 600;
+            var wait = words[0] == "wait" ? int.Parse(rest) : words[0] == "press" ? int.Parse(args[1]) + 600 : 600;
             Exception error = null;
             MainLoop.Post(() =>
             {
@@ -46,7 +46,7 @@ namespace CarSnap.Start
             });
             MainLoop.Run(wait);
             if (error != null)
-                throw error;
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
         }
 
         static void Do(string command, string rest, string[] args)

@@ -46,7 +46,7 @@ namespace Xamarin.Forms
             Context = activity;
             if (IsInitialized)
                 return;
-            LoadReferences(activity.GetType().Assembly, new HashSet<string>());
+            LoadPackage();
             Device.PlatformServices = new Platform.Android.AndroidPlatformServices();
             DependencyService.Register<IDeserializer, Platform.Android.PropertiesDeserializer>();
             DependencyService.Register<ISystemResourcesProvider, Platform.Android.SystemResourcesProvider>();
@@ -54,12 +54,11 @@ namespace Xamarin.Forms
             IsInitialized = true;
         }
 
-        // Android loads every assembly of the package; here the references are loaded so the Registrar sees them.
-        static void LoadReferences(Assembly assembly, HashSet<string> seen)
+        // Android loads every assembly of the package; here those beside the app are loaded so the Registrar sees them.
+        static void LoadPackage()
         {
-            foreach (var name in assembly.GetReferencedAssemblies())
-                if (seen.Add(name.FullName))
-                    try { LoadReferences(Assembly.Load(name), seen); } catch (FileNotFoundException) { }
+            foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+                try { Assembly.LoadFrom(file); } catch (BadImageFormatException) { }
         }
     }
 }
@@ -202,8 +201,12 @@ namespace Xamarin.Forms.Platform.Android
         public static int ToolbarResource { get; set; }
         public static int TabLayoutResource { get; set; }
 
-        /// <summary>What Android does when it starts the activity.</summary>
-        public void PerformCreate(Bundle bundle) => OnCreate(bundle);
+        /// <summary>What Android does when it starts the activity: the app's files folder (Personal) exists, then OnCreate.</summary>
+        public void PerformCreate(Bundle bundle)
+        {
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
+            OnCreate(bundle);
+        }
 
         protected void LoadApplication(Application application) => Screen.Load(this, application);
     }

@@ -89,6 +89,7 @@ namespace Xamarin.Forms.Platform.Android
             }
             foreach (var element in elements.OfType<VisualElement>())
             {
+                element.IsPlatformEnabled = true;
                 if (element is TimePicker && pickers.Add(element))
                     ((IVisualElementController)element).FocusChangeRequested += OnFocusRequested;
                 if (renderers.ContainsKey(element))
@@ -152,7 +153,8 @@ namespace Xamarin.Forms.Platform.Android
         public static Element Find(string key)
         {
             var page = Shown;
-            return page.FindByName(key) as Element ?? Tree(page).Where(Visible).FirstOrDefault(e => TextOf(e) == key)
+            var named = NameScope.GetNameScope(page) != null ? page.FindByName(key) as Element : null;
+            return named ?? Tree(page).Where(Visible).FirstOrDefault(e => TextOf(e) == key)
                 ?? throw new ArgumentException("Nothing on the screen is called " + key);
         }
 
