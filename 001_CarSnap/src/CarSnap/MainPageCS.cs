@@ -32,6 +32,10 @@ namespace CarSnap
                 {
                     Detail.Navigation.PushAsync((Page)Activator.CreateInstance(item.TargetType), true);
                 }
+                else
+                {
+                    Detail.Navigation.PopToRootAsync();
+                }
                 masterPage.ListView.SelectedItem = null;
                 IsPresented = false;
             }
