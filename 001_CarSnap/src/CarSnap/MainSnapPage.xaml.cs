@@ -138,7 +138,7 @@ namespace CarSnap
                                                     .First();
                 if (latestParkingLog != null)
                 {
-                    if (!_curParkingInfo.Equals(latestParkingLog))
+                    if (!latestParkingLog.Equals(_curParkingInfo))
                     {
                         // Update parking info
                         loadData();
