@@ -102,6 +102,7 @@ namespace CarSnap.Tests
             });
             Do("tap Navigation");
             Assert.Contains("LOCATION NOT FOUND!", Do("wait 2500"));
+            Do("tap Location"); // stops this page's compass
         }
 
         [Fact]
