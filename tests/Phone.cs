@@ -1,9 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using CarSnap.Start;
 using Realms;
 using Rg.Plugins.Popup.Services;
@@ -41,17 +41,12 @@ namespace CarSnap.Tests
         /// <summary>Writes the device file: the start's example, with the given keys changed (null drops a key).</summary>
         public static void SetDevice(params (string key, object value)[] changes)
         {
-            var state = new Dictionary<string, object>
-            {
-                ["latitude"] = 37.566535, ["longitude"] = 126.977969, ["heading"] = 45, ["firmwareVersion"] = "7.1.1",
-                ["cameraPhoto"] = Path.Combine(AppContext.BaseDirectory, "example-photo.jpg"), ["alertAnswer"] = true,
-                ["pickerTime"] = DateTime.Now.AddMinutes(5).ToString("HH:mm"),
-                ["pairedDevices"] = new[] { new { name = "My Car", address = "00:11:22:33:44:55" }, new { name = "Headphones", address = "66:77:88:99:AA:BB" } },
-                ["places"] = new[] { new { latitude = 37.5665, longitude = 126.978, address = "Seoul City Hall\nJung-gu, Seoul" } }
-            };
+            var state = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "example-device.json")));
+            state["cameraPhoto"] = Path.Combine(AppContext.BaseDirectory, "example-photo.jpg");
+            state["pickerTime"] = DateTime.Now.AddMinutes(5).ToString("HH:mm");
             foreach (var (key, value) in changes)
-                state[key] = value;
-            File.WriteAllText(Devices.DeviceFile.Path, JsonSerializer.Serialize(state));
+                state[key] = JsonSerializer.SerializeToNode(value);
+            File.WriteAllText(Devices.DeviceFile.Path, state.ToJsonString());
         }
 
         /// <summary>Runs the action on the app's main thread, then lets the app run a moment.</summary>
