@@ -116,6 +116,9 @@ namespace CarSnap.Tests
             var screen = Do("tap History");
             Assert.Contains("- A Second", screen);
             Assert.Contains("- B First", screen);
+            Do("tap " + screen.Split(Environment.NewLine).Single(line => line.StartsWith("- A ")).Substring(2));
+            Do("press HistoryListView 800 5");
+            Assert.Contains("Second", Do("wait 500"));
             Do("press HistoryListView 800 1");
             screen = Do("wait 500");
             Assert.Contains("ALERT Delete", Said);

@@ -60,7 +60,7 @@ namespace CarSnap.Tests
         [Fact]
         public void New_parking_label_is_hidden_on_KitKat_and_below()
         {
-            foreach (var (firmware, shown) in new[] { ("4.4.2", false), ("7.1.1", true) })
+            foreach (var (firmware, shown) in new[] { ("4.4.2", false), ("7.1.1", true), ("10", true) })
             {
                 Fresh(("firmwareVersion", firmware));
                 MainSnapPage page = null;

@@ -13,6 +13,8 @@ namespace CALVINEX.Gestures
 
     public class LongPressEventArgs : EventArgs
     {
+        /// <summary>On a list, the item of the row under the finger; else null.</summary>
+        public object Item { get; set; }
     }
 
     public class Button : Xamarin.Forms.Button, IGestureAwareControl

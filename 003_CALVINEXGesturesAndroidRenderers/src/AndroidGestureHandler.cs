@@ -89,14 +89,19 @@ namespace CALVINEX.Gestures.Android
 
         static void RaiseLongPressing(IGestureAwareControl element, View view, Press press)
         {
-            // A list hands on the row under the finger as the tapped item, as Android's list does.
+            // A list hands on the row under the finger as the tapped item, as Android's list does,
+            // and as the pressed item.
+            var args = new LongPressEventArgs();
             if (element is Xamarin.Forms.ListView list && FindListView(view) is AListView nativeList)
             {
                 int position = nativeList.PointToPosition((int)press.X, (int)press.Y);
                 if (position >= 0 && position < list.TemplatedItems.Count)
+                {
                     ((IListViewController)list).NotifyRowTapped(position, list.TemplatedItems[position]);
+                    args.Item = list.TemplatedItems[position].BindingContext;
+                }
             }
-            element.RaiseLongPressing(new LongPressEventArgs());
+            element.RaiseLongPressing(args);
         }
 
         static AListView FindListView(View view)

@@ -221,11 +221,12 @@ namespace CarSnap
                     await compassBodyLayout.RotateTo(avgDegree, (uint)100);
                 }
 
-                avgDegree = (int)(totalRotateDegree / totolRotateCount);
+                if (totolRotateCount > 0)
+                    avgDegree = (int)(totalRotateDegree / totolRotateCount);
                 totalRotateDegree = 0;
                 totolRotateCount = 0;
                 await Task.Delay(1000);
-                if (this._isActive)
+                if (this._isActive && !token.IsCancellationRequested)
                 {
                    
                     rotateLabel(token);
@@ -235,7 +236,7 @@ namespace CarSnap
             catch (Exception e)
             {
                 await Task.Delay(1000);
-                if (_isActive)
+                if (_isActive && !token.IsCancellationRequested)
                 {
                     
                     rotateLabel(token);
@@ -284,8 +285,10 @@ namespace CarSnap
         {
             if (_isActive)
             {
+                var token = tokenRotate.Token;
                 await Task.Delay(2000);
-                LocationHandler.Instance.GetPosition(this);
+                if (!token.IsCancellationRequested)
+                    LocationHandler.Instance.GetPosition(this);
             }
         }
 
@@ -356,6 +359,8 @@ namespace CarSnap
                     {
 
                         compassLayout.CancelAnimations();
+                        tokenRotate.Cancel();
+                        tokenRotate = new CancellationTokenSource();
                         try
                         {
                             compass.Stop();

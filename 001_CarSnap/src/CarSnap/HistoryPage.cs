@@ -108,6 +108,7 @@ namespace CarSnap
         }
 
         async void OnItemLongPressed(object sender, LongPressEventArgs e) {
+            _lastSelectedParking = e.Item as ParkingLog;
             bool answer = await DisplayAlert("Delete", "Do you want to delete this item?", "Yes", "No");
 
             if (answer && _lastSelectedParking != null) {

@@ -105,7 +105,7 @@ namespace CarSnap
                 try
                 {
                     IDevice device = Resolver.Resolve<IDevice>();
-                    int kitkat_num = int.Parse(device.FirmwareVersion.Substring(0, 1));
+                    int kitkat_num = int.Parse(device.FirmwareVersion.Split('.')[0]);
                     if(kitkat_num <= 4)
                     {
                         // Version KitKat and below, Disable New Parking label
@@ -552,7 +552,7 @@ namespace CarSnap
             var lastPosition = DataManager.Instance.getLastParking();
             if (lastPosition != null && lastPosition.snapLatitude.ToString() != "0" && lastPosition.snapLatitude.ToString() != string.Empty && !lastPosition.snapLatitude.Equals(null))
             {
-                string placeLabel = string.Empty;
+                string placeLabel = lastPosition.snapLatitude + "," + lastPosition.snapLongitude;
                 String latitude = lastPosition.snapLatitude;
                 String longitude = lastPosition.snapLongitude;
                 String label = "Parking location.";

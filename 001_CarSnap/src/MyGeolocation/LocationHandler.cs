@@ -94,7 +94,7 @@ namespace MyGeolocation
                 }
                 else if (t.IsCanceled)
                 {
-                    callback.OnGetLocationFailure(t.Exception);
+                    callback.OnGetLocationFailure(new TaskCanceledException(t));
                 }
                 else
                 {
