@@ -146,6 +146,7 @@ namespace Android.App
     public class Activity : Context
     {
         protected virtual void OnCreate(Bundle savedInstanceState) { }
+        protected virtual void OnDestroy() { }
     }
 
     public enum StartCommandFlags { None = 0 }
@@ -314,7 +315,16 @@ namespace Android.Widget
 
 namespace Android.Graphics
 {
-    public class Matrix { }
+    /// <summary>Rotations only, as the app uses it.</summary>
+    public class Matrix
+    {
+        internal float Degrees;
+        public bool PostRotate(float degrees)
+        {
+            Degrees += degrees;
+            return true;
+        }
+    }
 
     public class AndroidBitmapInfo
     {
@@ -331,6 +341,23 @@ namespace Android.Graphics
 
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) =>
             new Bitmap { Skia = src.Skia.Resize(new SKImageInfo(dstWidth, dstHeight), new SKSamplingOptions(filter ? SKFilterMode.Linear : SKFilterMode.Nearest)) };
+
+        /// <summary>The part of the source, turned by the matrix.</summary>
+        public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
+        {
+            var radians = m.Degrees * Math.PI / 180;
+            double cos = Math.Abs(Math.Cos(radians)), sin = Math.Abs(Math.Sin(radians));
+            var result = new SKBitmap((int)Math.Round(width * cos + height * sin), (int)Math.Round(width * sin + height * cos));
+            using (var canvas = new SKCanvas(result))
+            using (var image = SKImage.FromBitmap(source.Skia))
+            {
+                canvas.Translate(result.Width / 2f, result.Height / 2f);
+                canvas.RotateDegrees(m.Degrees);
+                canvas.DrawImage(image, new SKRect(x, y, x + width, y + height), new SKRect(-width / 2f, -height / 2f, width / 2f, height / 2f),
+                    new SKSamplingOptions(filter ? SKFilterMode.Linear : SKFilterMode.Nearest));
+            }
+            return new Bitmap { Skia = result };
+        }
 
         public bool Compress(CompressFormat format, int quality, System.IO.Stream stream) =>
             Skia.Encode(stream, format == CompressFormat.Png ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, quality);
@@ -367,9 +394,15 @@ namespace Android.Media
 {
     public class ExifInterface
     {
-        public ExifInterface(string filename) { }
-        // The stand-in reads no EXIF block: every attribute is unknown.
-        public string GetAttribute(string tag) => null;
+        readonly string filename;
+        public ExifInterface(string filename) { this.filename = filename; }
+
+        /// <summary>Only the orientation is read, through SkiaSharp, which numbers it as EXIF does.</summary>
+        public string GetAttribute(string tag)
+        {
+            using (var codec = tag == "Orientation" ? SKCodec.Create(filename) : null)
+                return codec == null ? null : ((int)codec.EncodedOrigin).ToString();
+        }
     }
 }
 

@@ -162,12 +162,17 @@ namespace CarSnap.Tests
         }
 
         [Theory]
-        [InlineData(2048, 1024, 1024, 512)]
-        [InlineData(800, 600, 800, 600)]
-        public async System.Threading.Tasks.Task Saved_photo_is_scaled_down_to_1024_wide(int width, int height, double savedWidth, double savedHeight)
+        [InlineData(2048, 1024, 1, 1024, 512)]
+        [InlineData(800, 600, 1, 800, 600)]
+        [InlineData(2048, 1024, 6, 512, 1024)]
+        public async System.Threading.Tasks.Task Saved_photo_is_scaled_down_to_1024_and_turned_upright(int width, int height, byte orientation, double savedWidth, double savedHeight)
         {
             using var bitmap = new SKBitmap(width, height);
-            using var stream = new MemoryStream(SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Jpeg, 90).ToArray());
+            var jpeg = SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Jpeg, 90).ToArray();
+            // An EXIF block with only the orientation, after the start-of-image marker, as a camera writes it.
+            var exif = new byte[] { 0xFF, 0xE1, 0, 34, (byte)'E', (byte)'x', (byte)'i', (byte)'f', 0, 0, (byte)'M', (byte)'M', 0, 42, 0, 0, 0, 8,
+                0, 1, 0x01, 0x12, 0, 3, 0, 0, 0, 1, 0, orientation, 0, 0, 0, 0, 0, 0 };
+            using var stream = new MemoryStream(jpeg.Take(2).Concat(exif).Concat(jpeg.Skip(2)).ToArray());
             var files = DependencyService.Get<ISaveAndLoad>();
             await files.SaveImageAsync("rule.jpg", stream);
             Assert.Equal(new Size(savedWidth, savedHeight), files.GetImageSize("rule.jpg"));

@@ -67,6 +67,10 @@ namespace CarSnap
             {
                 // The user closed the camera without a photo.
             }
+            catch (System.IO.IOException)
+            {
+                // The photo could not be read: none is attached.
+            }
         }
 
         async void OnSaveClicked(object sender, EventArgs args)

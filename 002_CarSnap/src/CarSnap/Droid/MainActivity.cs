@@ -47,7 +47,7 @@ namespace CarSnap.Droid
             {
             }
             global::Xamarin.Forms.Forms.Init(this, bundle);
-            Task.Delay(10);
+            Task.Delay(10).Wait();
             LoadApplication(new App());
             WireUpLongRunningTask();
         }
@@ -67,6 +67,14 @@ namespace CarSnap.Droid
                 var intent = new Intent(this, typeof(LongRunningTaskService));
                 StopService(intent);
             });
+        }
+
+        protected override void OnDestroy()
+        {
+            MessagingCenter.Unsubscribe<LocationSavedMessage>(this, "LocationSavedMessage");
+            MessagingCenter.Unsubscribe<StartLongRunningTaskMessage>(this, "StartLongRunningTaskMessage");
+            MessagingCenter.Unsubscribe<StopLongRunningTaskMessage>(this, "StopLongRunningTaskMessage");
+            base.OnDestroy();
         }
     }
 }

@@ -85,9 +85,10 @@ namespace IServices.Droid
                         var matrix = new Matrix();
                         var ei =new Android.Media.ExifInterface(sourceFile);
                         var orientation = ei.GetAttribute ("Orientation");
+                        matrix.PostRotate(orientation == "6" ? 90 : orientation == "3" ? 180 : orientation == "8" ? 270 : 0);
 
                         // determine the source image ratio
-                        Size originalSize = new Size(originalImage.GetBitmapInfo().Height, originalImage.GetBitmapInfo().Width);
+                        Size originalSize = new Size(originalImage.GetBitmapInfo().Width, originalImage.GetBitmapInfo().Height);
 
                         var ratio = Math.Min(maxWidth / originalSize.Width, maxHeight / originalSize.Height);
 
@@ -107,10 +108,11 @@ namespace IServices.Droid
                         else
                         {
                             // calculate the resized height of the image 
-                            var height = maxWidth * ((float)originalSize.Width / (float)originalSize.Height);
+                            var height = originalSize.Height * ratio;
 
-                            // create a resized copy
-                            using (var resizedImage = Bitmap.CreateScaledBitmap(originalImage, (int)maxWidth, (int)height, true))
+                            // create a resized copy, turned upright as its orientation tells
+                            using (var scaledImage = Bitmap.CreateScaledBitmap(originalImage, (int)(originalSize.Width * ratio), (int)height, true))
+                            using (var resizedImage = Bitmap.CreateBitmap(scaledImage, 0, 0, (int)(originalSize.Width * ratio), (int)height, matrix, true))
                             {
                                 // save the resulting image in a new file
                                 using (Stream stream = File.Create(targetFile))
@@ -133,6 +135,7 @@ namespace IServices.Droid
                     else // can't open image
                     {
                         Android.Util.Log.Error("ResizeImage", "Image scaling failed: " + sourceFile);
+                        throw new IOException("Image scaling failed: " + sourceFile);
                     }
                 }
             }
