@@ -7,9 +7,12 @@ namespace CALVINEX.Gestures.Android.Renderers
 {
     public class ScrollViewRenderer : Xamarin.Forms.Platform.Android.ScrollViewRenderer
     {
+        System.EventHandler<ChildViewAddedEventArgs> childViewAdded;
+
         protected override void OnElementChanged(VisualElementChangedEventArgs e)
         {
-            ChildViewAdded += (object s, ChildViewAddedEventArgs ev) =>
+            ChildViewAdded -= childViewAdded;
+            childViewAdded = (object s, ChildViewAddedEventArgs ev) =>
             {
                 View v = GetChildAt(0);
                 if (v is AHorizontalScrollView horizV)
@@ -18,6 +21,7 @@ namespace CALVINEX.Gestures.Android.Renderers
                 }
                 AndroidGestureHandler.OnElementChanged((IGestureAwareControl)e.OldElement, (IGestureAwareControl)e.NewElement, v);
             };
+            ChildViewAdded += childViewAdded;
             base.OnElementChanged(e);
         }
 
