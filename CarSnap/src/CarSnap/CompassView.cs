@@ -86,12 +86,12 @@ namespace CarSnap
 
             compassLayout.Children.Add(compassTop);
 
-            RoundedBoxView reportIdView = new RoundedBoxView();
-            reportIdView.CornerRadius = 13;
-            AbsoluteLayout.SetLayoutBounds(reportIdView, new Rectangle(0.5, 0.02, 100, 26));
-            AbsoluteLayout.SetLayoutFlags(reportIdView, AbsoluteLayoutFlags.PositionProportional);
-            reportIdView.BackgroundColor = Color.FromHex("#7e8891");
-            compassLayout.Children.Add(reportIdView);
+            RoundedBoxView compassMessageBg = new RoundedBoxView();
+            compassMessageBg.CornerRadius = 13;
+            AbsoluteLayout.SetLayoutBounds(compassMessageBg, new Rectangle(0.5, 0.02, 100, 26));
+            AbsoluteLayout.SetLayoutFlags(compassMessageBg, AbsoluteLayoutFlags.PositionProportional);
+            compassMessageBg.BackgroundColor = Color.FromHex("#7e8891");
+            compassLayout.Children.Add(compassMessageBg);
 
            
            
@@ -192,11 +192,11 @@ namespace CarSnap
         async void StartRotate(CancellationToken token)
         {
             await Task.Delay(1, token);
-            rotateLabel(token);
+            rotateCompass(token);
 
         }
 
-        async void rotateLabel(CancellationToken token)
+        async void rotateCompass(CancellationToken token)
         {
             try
             {
@@ -229,7 +229,7 @@ namespace CarSnap
                 if (this._isActive && !token.IsCancellationRequested)
                 {
                    
-                    rotateLabel(token);
+                    rotateCompass(token);
                      
                 }
             }
@@ -239,7 +239,7 @@ namespace CarSnap
                 if (_isActive && !token.IsCancellationRequested)
                 {
                     
-                    rotateLabel(token);
+                    rotateCompass(token);
                 }
                 
             }
@@ -260,9 +260,9 @@ namespace CarSnap
             double totalDegree = radianTotal * (180 / Math.PI);
             compassGauge.Rotation = totalDegree;
 
-            double disDeg = getDistanceFromLatLonInKm(lat, lng, destLat, destLng);
+            double distanceKm = getDistanceFromLatLonInKm(lat, lng, destLat, destLng);
 
-            compassMessage.Text = string.Format("{0:0}", (disDeg * 1000 * 3.28084)) + " ft.";
+            compassMessage.Text = string.Format("{0:0}", (distanceKm * 1000 * 3.28084)) + " ft.";
         }
 
       

@@ -15,7 +15,7 @@ namespace CarSnap
     public partial class HistoryPage : Xamarin.Forms.ContentPage {
         Map map;
         ParkingLog _lastSelectedParking;
-        bool _isBusy;
+        bool _isLoading;
         public HistoryPage() {
             InitializeComponent();
             BindingContext = this;
@@ -124,10 +124,10 @@ namespace CarSnap
 
         public bool IsLoading {
             get {
-                return _isBusy;
+                return _isLoading;
             }
             set {
-                _isBusy = value;
+                _isLoading = value;
                 OnPropertyChanged("IsLoading");
             }
         }
