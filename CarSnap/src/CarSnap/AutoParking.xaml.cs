@@ -52,8 +52,6 @@ namespace CarSnap
 
         void OnAutoParkingSwitch_Toggled(object sender, EventArgs args)
         {
-           
-            var value = (sender as Picker);
             Application.Current.Properties["IsAutoParkingEnabled"] = AutoParkingSwitch.IsToggled;
             Application.Current.SavePropertiesAsync();
         }

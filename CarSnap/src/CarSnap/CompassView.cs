@@ -125,10 +125,10 @@ namespace CarSnap
             Geolocator.PositionChanged += (s, e) =>
             {
                
-                updateCurentPosition(Convert.ToDouble(e.Position.Latitude), Convert.ToDouble(e.Position.Longitude));
+                updateCurentPosition(e.Position.Latitude, e.Position.Longitude);
 
                 
-                compassMessage.Text = "Degree:" + (int)compassGauge.Rotation + "Last position : " + Convert.ToDouble(e.Position.Latitude).ToString() +":"+ Convert.ToDouble(e.Position.Longitude).ToString();
+                compassMessage.Text = "Degree:" + (int)compassGauge.Rotation + "Last position : " + e.Position.Latitude +":"+ e.Position.Longitude;
                
             };
         }
@@ -218,7 +218,7 @@ namespace CarSnap
                 }
                 else
                 {
-                    await compassBodyLayout.RotateTo(avgDegree, (uint)100);
+                    await compassBodyLayout.RotateTo(avgDegree, 100);
                 }
 
                 if (totolRotateCount > 0)
@@ -345,9 +345,8 @@ namespace CarSnap
                         {
                             RunCompass();
                         }
-                        catch(Exception ex)
+                        catch
                         {
-                            String message = ex.Message;
                         }
 
                         StartRotate(tokenRotate.Token);

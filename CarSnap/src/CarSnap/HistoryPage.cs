@@ -56,8 +56,8 @@ namespace CarSnap
                 db.Write(() => {
                     foreach (ParkingLog log in parkingLogs.ToList()) {
                         log.snapHistoryCode = alpha [i].ToString();
-                        if (log.snapLatitude.ToString() != "0"
-                            && log.snapLatitude.ToString() != string.Empty
+                        if (log.snapLatitude != "0"
+                            && log.snapLatitude != string.Empty
                             && !log.snapLatitude.Equals(null)) {
                             var pos = new Position(double.Parse(log.snapLatitude), double.Parse(log.snapLongitude));
                             var pin = new Pin {
@@ -94,8 +94,8 @@ namespace CarSnap
         void OnItemSelected(object sender, SelectedItemChangedEventArgs e) {
             var item = e.SelectedItem as ParkingLog;
             if (item != null) {
-                if (item.snapLatitude.ToString() != "0"
-                   && item.snapLatitude.ToString() != string.Empty
+                if (item.snapLatitude != "0"
+                   && item.snapLatitude != string.Empty
                    && !item.snapLatitude.Equals(null)) {
                     var pos = new Position(double.Parse(item.snapLatitude), double.Parse(item.snapLongitude));
                     map.MoveToRegion(MapSpan.FromCenterAndRadius(pos, Distance.FromMiles(2)));

@@ -250,7 +250,7 @@ namespace CarSnap
                     {
                         SnapLocation.Text = "No attached location.";
                     }
-                    SnapDate.Text =Utils.getDiffTimeStr(DateTime.Parse(string.Format("{0}",lastParkingLog.snapDate).ToString()),DateTime.Now);
+                    SnapDate.Text =Utils.getDiffTimeStr(DateTime.Parse(string.Format("{0}",lastParkingLog.snapDate)),DateTime.Now);
                     ZoneLabel.Text = lastParkingLog.snapZone;
 
                     if (lastParkingLog.snapNote != string.Empty)
@@ -268,7 +268,7 @@ namespace CarSnap
                         isContainImage = true;
                     }
 
-                    if(lastParkingLog != null && lastParkingLog.snapLatitude.ToString() != "0" && lastParkingLog.snapLatitude.ToString() != string.Empty && !lastParkingLog.snapLatitude.Equals(null))
+                    if(lastParkingLog != null && lastParkingLog.snapLatitude != "0" && lastParkingLog.snapLatitude != string.Empty && !lastParkingLog.snapLatitude.Equals(null))
                     {
                         //show map
                         isContainLocation = true;
@@ -488,12 +488,11 @@ namespace CarSnap
         async void ShareLocation()
         {
             ParkingLog lastParkingLog = DataManager.Instance.getLastParking();
-            if (lastParkingLog != null && lastParkingLog.snapLatitude.ToString() != "0" && lastParkingLog.snapLatitude.ToString() != string.Empty && !lastParkingLog.snapLatitude.Equals(null))
+            if (lastParkingLog != null && lastParkingLog.snapLatitude != "0" && lastParkingLog.snapLatitude != string.Empty && !lastParkingLog.snapLatitude.Equals(null))
             {
                 String latitude = lastParkingLog.snapLatitude;
                 String longitude = lastParkingLog.snapLongitude;
-                string shareLinkStr = string.Empty;
-                shareLinkStr = string.Format("https://maps.google.com/maps?q={0},{1}", latitude, longitude);
+                string shareLinkStr = string.Format("https://maps.google.com/maps?q={0},{1}", latitude, longitude);
                 await CrossShare.Current.Share("Car Parking Location : " + shareLinkStr, "Parking Location");
             }
             else
@@ -550,7 +549,7 @@ namespace CarSnap
         {
 
             var lastPosition = DataManager.Instance.getLastParking();
-            if (lastPosition != null && lastPosition.snapLatitude.ToString() != "0" && lastPosition.snapLatitude.ToString() != string.Empty && !lastPosition.snapLatitude.Equals(null))
+            if (lastPosition != null && lastPosition.snapLatitude != "0" && lastPosition.snapLatitude != string.Empty && !lastPosition.snapLatitude.Equals(null))
             {
                 string placeLabel = lastPosition.snapLatitude + "," + lastPosition.snapLongitude;
                 String latitude = lastPosition.snapLatitude;

@@ -48,7 +48,7 @@ namespace CarSnap
         {
             get
             {
-                if (this.saveType == 1)
+                if (this.saveType == (int)ParkingSaveType.Auto)
                 {
                     return "(A)";
                 }

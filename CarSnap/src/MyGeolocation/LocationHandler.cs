@@ -84,8 +84,6 @@ namespace MyGeolocation
 
             _cancelSource = new CancellationTokenSource();
 
-            var status = string.Empty;
-
             await Geolocator.GetPositionAsync(10000).ContinueWith(t =>
             {
                 if (t.IsFaulted)
@@ -98,7 +96,6 @@ namespace MyGeolocation
                 }
                 else
                 {
-                    status = t.Result.Timestamp.ToString("G");
                     // Rounds to four decimals by going through text, e.g. 37.566535 becomes
                     // "37.5665" and then 37.5665.
                     var pos = new Xamarin.Forms.Maps.Position(Convert.ToDouble(t.Result.Latitude.ToString("N4")), Convert.ToDouble(t.Result.Longitude.ToString("N4")));
