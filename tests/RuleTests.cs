@@ -12,7 +12,7 @@ using static CarSnap.Tests.PhoneFixture;
 
 namespace CarSnap.Tests
 {
-    /// <summary>The rules, branches and error paths that the jobs rest on.</summary>
+    /// <summary>The rules, branches and error paths that the features rest on.</summary>
     [Collection("Phone")]
     public class RuleTests
     {
@@ -126,9 +126,9 @@ namespace CarSnap.Tests
         public void Auto_parking_saves_only_for_the_chosen_device_when_switched_on()
         {
             Fresh();
-            JobTests.EnableAutoParking(true);
+            FeatureTests.EnableAutoParking(true);
             Do("bluetooth 66:77:88:99:AA:BB");
-            JobTests.EnableAutoParking(false);
+            FeatureTests.EnableAutoParking(false);
             Do("bluetooth 00:11:22:33:44:55");
             Assert.Null(DataManager.Instance.getLastParking());
             Assert.DoesNotContain("NOTIFICATION", Said);
@@ -156,7 +156,8 @@ namespace CarSnap.Tests
             Do("wait 2500");
             Do("tap Save");
             Do("menu");
-            var row = Do("tap History").Split(Environment.NewLine).Single(line => line.Contains("No attached location.")).Substring(2);
+            Do("tap History");
+            var row = Do("wait 500").Split(Environment.NewLine).Single(line => line.Contains("No attached location.")).Substring(2);
             Do("tap " + row);
             Assert.Contains("ALERT No Location", Said);
         }

@@ -10,9 +10,9 @@ using MapPosition = Xamarin.Forms.Maps.Position;
 
 namespace CarSnap.Tests
 {
-    /// <summary>One test a job, run through the app as the start program runs it.</summary>
+    /// <summary>One test a feature, run through the app as the start program runs it.</summary>
     [Collection("Phone")]
-    public class JobTests
+    public class FeatureTests
     {
         [Fact]
         public void Start_opens_the_main_page_and_the_service_ticks()
@@ -113,7 +113,8 @@ namespace CarSnap.Tests
             Park("First", DateTime.Now.AddHours(-2));
             Park("Second", DateTime.Now.AddHours(-1), ParkingSaveType.Auto);
             Do("menu");
-            var screen = Do("tap History");
+            Do("tap History");
+            var screen = Do("wait 500");
             Assert.Contains("- A Second", screen);
             Assert.Contains("- B First", screen);
             Do("tap " + screen.Split(Environment.NewLine).Single(line => line.StartsWith("- A ")).Substring(2));
@@ -164,7 +165,8 @@ namespace CarSnap.Tests
             Assert.Contains("NOTIFICATION 0 at", Said);
             Assert.Contains("CarSnap Auto Parking - Parking Location has been saved.", Said);
             Do("menu");
-            Assert.Contains("(A)", Do("tap History"));
+            Do("tap History");
+            Assert.Contains("(A)", Do("wait 500"));
             Do("menu");
             Assert.Contains("Seoul City Hall Jung-gu, Seoul", Do("tap Home"));
             var log = DataManager.Instance.getLastParking();
