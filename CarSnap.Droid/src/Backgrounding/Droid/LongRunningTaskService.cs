@@ -12,7 +12,7 @@ using Xamarin.Forms;
 namespace Backgrounding.Droid
 {
     /// <summary>
-    /// Runs TaskScanner.RunCounter in the background until the service is stopped.
+    /// Runs TaskCounter.RunCounter in the background until the service is stopped.
     /// </summary>
     [Service]
     public class LongRunningTaskService : Service
@@ -33,7 +33,7 @@ namespace Backgrounding.Droid
             {
                 try
                 {
-                    await new TaskScanner().RunCounter(token);
+                    await new TaskCounter().RunCounter(token);
                 }
                 catch (OperationCanceledException)
                 {

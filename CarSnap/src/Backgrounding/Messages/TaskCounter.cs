@@ -5,7 +5,7 @@ using Backgrounding.Messages;
 using Xamarin.Forms;
 namespace Backgrounding.Messages
 {
-    public class TaskScanner
+    public class TaskCounter
     {
         
 
